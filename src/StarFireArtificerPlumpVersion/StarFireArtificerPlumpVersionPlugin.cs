@@ -4,36 +4,24 @@ using R2API;
 using R2API.Utils;
 using EnigmaticThunder;
 using EnigmaticThunder.Util;
-using BepInEx.Configuration;
 
 using MonoMod.RuntimeDetour;
 using MonoMod.RuntimeDetour.HookGen;
-using MonoMod.Cil;
 
 using System;
 
-using BepInEx.Bootstrap;
 using System.Runtime.CompilerServices;
 
-using HG;
 
 
 using UnityEngine;
-using RoR2.UI;
 using RoR2;
 
 using System.Collections.Generic;
-using RoR2.Projectile;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 using UnityEngine.Rendering;
-using UnityEngine.Networking;
-using RoR2.Stats;
-using RoR2.Achievements;
 using System.IO;
-using RoR2.ConVar;
-using RoR2.Skills;
 
 
 namespace StarFireArtificerPlumpVersion
