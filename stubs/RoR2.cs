@@ -10,7 +10,6 @@ namespace RoR2
 {
 	public enum BodyIndex
 	{
-		None = -1
 	}
 
 	// Runs each callback when the resource becomes available, or at once if it already is.
