@@ -136,8 +136,8 @@ namespace StarFireArtificerPlumpVersion
 
 				// The whole build is inside try so one failing skin only logs, and the second skin
 				// is still attempted.
-				GameObject labBodyPrefab = BodyCatalog.FindBodyPrefab(targetCharacter);
-				ModelLocator modelLocator = labBodyPrefab.GetComponent<ModelLocator>();
+				GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(targetCharacter);
+				ModelLocator modelLocator = bodyPrefab.GetComponent<ModelLocator>();
 				GameObject modelObject = modelLocator.modelTransform.gameObject;
 				ModelSkinController skinController = modelObject.GetComponent<ModelSkinController>();
 				// Renderer indices below depend on the child order of the model including inactive
@@ -236,7 +236,7 @@ namespace StarFireArtificerPlumpVersion
 
 				// The catalog keeps its own array per body, so after the resize it must be pointed
 				// at the new array or the skin is not listed.
-				BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(labBodyPrefab)] = skinController.skins;
+				BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(bodyPrefab)] = skinController.skins;
 			}
 			catch (Exception e)
 			{
@@ -252,8 +252,8 @@ namespace StarFireArtificerPlumpVersion
 			try
 			{
 
-				GameObject labBodyPrefab = BodyCatalog.FindBodyPrefab(targetCharacter);
-				ModelLocator modelLocator = labBodyPrefab.GetComponent<ModelLocator>();
+				GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(targetCharacter);
+				ModelLocator modelLocator = bodyPrefab.GetComponent<ModelLocator>();
 				GameObject modelObject = modelLocator.modelTransform.gameObject;
 				ModelSkinController skinController = modelObject.GetComponent<ModelSkinController>();
 				Renderer[] renderers = modelObject.GetComponentsInChildren<Renderer>(true);
@@ -344,7 +344,7 @@ namespace StarFireArtificerPlumpVersion
 				Array.Resize(ref skinController.skins, skinController.skins.Length + 1);
 				skinController.skins[skinController.skins.Length - 1] = newSkin;
 
-				BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(labBodyPrefab)] = skinController.skins;
+				BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(bodyPrefab)] = skinController.skins;
 			}
 			catch (Exception e)
 			{
