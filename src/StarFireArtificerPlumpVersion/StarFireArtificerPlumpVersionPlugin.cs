@@ -129,7 +129,7 @@ namespace StarFireArtificerPlumpVersion
 		private static void AddMageBodyStarFireSkinSkin()
 		{
 			string targetCharacter = "MageBody";
-			string newSkinNameToken = "StarFireSkin";
+			string newSkinName = "StarFireSkin";
 
 			try
 			{
@@ -147,7 +147,7 @@ namespace StarFireArtificerPlumpVersion
 				SkinDef newSkin = ScriptableObject.CreateInstance<SkinDef>();
 
 				newSkin.icon = assetBundle.LoadAsset<Sprite>(@"Assets\SkinMods\StarFireArtificerPlumpVersion\Icons\StarFireSkinIcon.png");
-				newSkin.name = newSkinNameToken;
+				newSkin.name = newSkinName;
 				newSkin.nameToken = "LORBEZO_SKIN_STARFIRESKIN_NAME";
 				newSkin.rootObject = modelObject;
 
@@ -240,14 +240,14 @@ namespace StarFireArtificerPlumpVersion
 			}
 			catch (Exception e)
 			{
-				InstanceLogger.LogWarning($"Failed to add \"{newSkinNameToken}\" skin to \"{targetCharacter}\"");
+				InstanceLogger.LogWarning($"Failed to add \"{newSkinName}\" skin to \"{targetCharacter}\"");
 				InstanceLogger.LogError(e);
 			}
 		}
 		private static void AddMageBodyStarFireSkinBIGSkin()
 		{
 			string targetCharacter = "MageBody";
-			string newSkinNameToken = "StarFireSkinBIG";
+			string newSkinName = "StarFireSkinBIG";
 
 			try
 			{
@@ -262,7 +262,7 @@ namespace StarFireArtificerPlumpVersion
 
 				newSkin.icon = assetBundle.LoadAsset<Sprite>(@"Assets\SkinMods\StarFireArtificerPlumpVersion\Icons\StarFireSkinBIGIcon.png");
 
-				newSkin.name = newSkinNameToken;
+				newSkin.name = newSkinName;
 				newSkin.nameToken = "LORBEZO_SKIN_STARFIRESKINBIG_NAME";
 				newSkin.rootObject = modelObject;
 
@@ -348,7 +348,7 @@ namespace StarFireArtificerPlumpVersion
 			}
 			catch (Exception e)
 			{
-				InstanceLogger.LogWarning($"Failed to add \"{newSkinNameToken}\" skin to \"{targetCharacter}\"");
+				InstanceLogger.LogWarning($"Failed to add \"{newSkinName}\" skin to \"{targetCharacter}\"");
 				InstanceLogger.LogError(e);
 			}
 		}
