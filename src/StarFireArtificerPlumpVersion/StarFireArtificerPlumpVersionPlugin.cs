@@ -123,8 +123,6 @@ namespace StarFireArtificerPlumpVersion
 			// A new delegate instance is passed here; removal relies on the endpoint manager
 			// matching it to the one added above.
 			HookEndpointManager.Remove(skinDefAwake, new Action<Action<SkinDef>, SkinDef>(Nothing));
-
-			return;
 		}
 		private static void AddMageBodyStarFireSkinSkin()
 		{
